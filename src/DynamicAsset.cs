@@ -105,6 +105,7 @@ public class DynamicAsset : MonoBehaviour
     /// </summary>
     void LoadImage(bool isAssetReady, bool isPathReady)
     {
+        var heldPath = currentPath;
         if (isAssetReady)
         {
             // Returning here leaves mTexture unchanged, so the component keeps showing whatever it
@@ -117,8 +118,6 @@ public class DynamicAsset : MonoBehaviour
 
             if (Application.isPlaying)
             {
-                // Re-requesting the same path still calls GetTexture below without a matching
-                // release, so each reload of an unchanged path adds one more reference.
                 if (currentPath != assetData.path)
                 {
                     MonoSingleton<DynamicAssetManager>.Instance.RemoveTexture(currentPath, textureWriteEnable);
@@ -140,9 +139,12 @@ public class DynamicAsset : MonoBehaviour
             currentPath = targetPath;
         }
 
-        // Each call adds one reference to the cache entry; OnDestroy or a path change releases
-        // one.
-        mTexture = MonoSingleton<DynamicAssetManager>.Instance.GetTexture(currentPath, textureWriteEnable, gameObject.GetHierarchyPath());
+        // Only a new path, or one whose texture is missing, takes a reference; a reload of the path
+        // already held keeps its one reference. OnDestroy or a path change releases it.
+        if (currentPath != heldPath || !mTexture)
+        {
+            mTexture = MonoSingleton<DynamicAssetManager>.Instance.GetTexture(currentPath, textureWriteEnable, gameObject.GetHierarchyPath());
+        }
     }
 
 

@@ -57,6 +57,23 @@ public class DynamicAssetTests : Host
     }
 
     [Fact]
+    public void ReloadingAnUnchangedPathKeepsOneReference()
+    {
+        var asset = Add<RawImage>(a => a.targetPath = Small);
+        var texture = asset.mainTexture;
+        for (int frame = 0; frame < 10; frame++)
+        {
+            Engine.RunFrame(0.5f);
+        }
+        asset.LoadTexture(true);
+        Assert.Equal(1, References(Small));
+
+        Object.Destroy(asset.gameObject);
+        Assert.Equal(0, References(Small));
+        Assert.False(texture);
+    }
+
+    [Fact]
     public void ImageAndSpriteRendererShowASpriteCutByTheirSpriteInfo()
     {
         var info = new SpriteInfo { name = "part", rect = new Rect(8, 8, 24, 16), pivot = new Vector2(0, 1), border = new Vector4(1, 2, 3, 4) };
