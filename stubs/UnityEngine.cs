@@ -247,7 +247,7 @@ namespace UnityEngine
         private static readonly List<(MonoBehaviour owner, IEnumerator routine, float resumeAt)> mRoutines = new List<(MonoBehaviour, IEnumerator, float)>();
 
         /// <summary>Game time in seconds: the sum of every frame's seconds.</summary>
-        public static float time { get; private set; }
+        private static float time;
 
         internal static void Resume(MonoBehaviour owner, IEnumerator routine)
         {
