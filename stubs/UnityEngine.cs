@@ -263,12 +263,10 @@ namespace UnityEngine
         {
             time += seconds;
             var scripts = GameObject.live.Where(g => g.activeSelf).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
-            foreach (var script in scripts.Where(s => s.awoken && s.enabled))
+            // Checked as each script's turn comes, so one destroyed earlier in this frame is passed over.
+            foreach (var script in scripts.Where(s => s && s.awoken && s.enabled))
             {
-                if (script)
-                {
-                    script.Send("Update");
-                }
+                script.Send("Update");
             }
             foreach (var entry in mRoutines.ToList())
             {
