@@ -241,9 +241,10 @@ public class DynamicAsset : MonoBehaviour
                 var customMaterialOverride = Instantiate(mOriginalMat); // then create a instance
                 customMaterialOverride.SetTexture(nameId, mainTexture);
                 // The old entry is removed before Add, because Dictionary.Add throws on a
-                // duplicate key.
+                // duplicate key, and the copy it held is destroyed.
                 if (mSkeleton.CustomMaterialOverride.ContainsKey(mOriginalMat))
                 {
+                    Destroy(mSkeleton.CustomMaterialOverride[mOriginalMat]);
                     mSkeleton.CustomMaterialOverride.Remove(mOriginalMat);
                 }
                 mSkeleton.CustomMaterialOverride.Add(mOriginalMat, customMaterialOverride);
@@ -282,7 +283,8 @@ public class DynamicAsset : MonoBehaviour
             return null;
         }
 
-        // SpriteInfo returns its cached sprite unless it is dirty or a forced reload is asked for.
+        // SpriteInfo returns its cached sprite unless it is dirty, built on another texture, or a
+        // forced reload is asked for.
         var sprite = spriteInfo.CreateSprite(mTexture, forceReload);
         return sprite;
     }

@@ -163,12 +163,16 @@ public class SpriteInfo
     [System.NonSerialized] public bool isDirty;
 
     /// <summary>
-    /// Returns the cached sprite unless it is dirty or forceReload is set. The texture argument is
-    /// ignored on a cache hit.
+    /// Returns the cached sprite unless it is dirty, forceReload is set or it was built on another
+    /// texture. No texture gives no sprite.
     /// </summary>
     public Sprite CreateSprite(Texture2D texture, bool forceReload = false)
     {
-        if (sprite != null && !isDirty && !forceReload)
+        if (texture == null)
+        {
+            return null;
+        }
+        if (sprite != null && sprite.texture == texture && !isDirty && !forceReload)
         {
             return sprite;
         }

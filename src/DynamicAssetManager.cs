@@ -224,7 +224,7 @@ public class DynamicAssetManager : MonoSingleton<DynamicAssetManager>
                 texture.Apply();
 
                 // A fully transparent 2x2 sprite, built once and then shared.
-                m_TransparentSprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), Vector2.zero * 0.5f, 100, 0, SpriteMeshType.FullRect);
+                m_TransparentSprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), Vector2.one * 0.5f, 100, 0, SpriteMeshType.FullRect);
                 m_TransparentSprite.hideFlags = HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild;
                 m_TransparentSprite.name = "transparentSprite";
             }

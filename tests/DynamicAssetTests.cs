@@ -93,6 +93,9 @@ public class DynamicAssetTests : Host
         Assert.Same(sprite, image.GetComponent<Image>().sprite);
         image.LoadTexture(true);
         Assert.NotSame(sprite, image.GetComponent<Image>().sprite);
+        image.assetData.path = Small;
+        image.LoadTexture();
+        Assert.Same(image.mainTexture, image.GetComponent<Image>().sprite.texture);
 
         var whole = Add<SpriteRenderer>(a =>
         {
@@ -163,6 +166,7 @@ public class DynamicAssetTests : Host
 
         asset.LoadTexture();
         Assert.NotSame(copy, Assert.Single(skeleton.CustomMaterialOverride).Value);
+        Assert.False(copy);
 
         var missing = Add<MeshRenderer>(a =>
         {
