@@ -31,7 +31,7 @@ public class DynamicAsset : MonoBehaviour
     private Image _Image;
     private SkeletonRenderer mSkeleton;
     private SpriteRenderer _SpriteRender;
-    private MeshRenderer _mMeshRenderer;
+    private MeshRenderer _MeshRenderer;
     private Material mOriginalMat;
 
     public Texture2D mainTexture => mTexture;
@@ -88,11 +88,11 @@ public class DynamicAsset : MonoBehaviour
     {
         get
         {
-            if (_mMeshRenderer == null)
+            if (_MeshRenderer == null)
             {
-                _mMeshRenderer = GetComponent<MeshRenderer>();
+                _MeshRenderer = GetComponent<MeshRenderer>();
             }
-            return _mMeshRenderer;
+            return _MeshRenderer;
         }
     }
     #endregion
@@ -226,9 +226,9 @@ public class DynamicAsset : MonoBehaviour
                 {
                     // A "(Clone)" material is mapped back to the atlas material of the same name,
                     // so the override is keyed on the shared original.
-                    var m = mOriginalMat.name.Replace("(Clone)", string.Empty);
+                    var originalName = mOriginalMat.name.Replace("(Clone)", string.Empty);
                     var materials = mSkeleton.SkeletonDataAsset.atlasAssets[0].materials; // this by defualt is the orig material
-                    var res = materials.FirstOrDefault(t => t.name == m);
+                    var res = materials.FirstOrDefault(t => t.name == originalName);
                     if (res != null)
                     {
                         mOriginalMat = res;
@@ -285,8 +285,7 @@ public class DynamicAsset : MonoBehaviour
 
         // SpriteInfo returns its cached sprite unless it is dirty, built on another texture, or a
         // forced reload is asked for.
-        var sprite = spriteInfo.CreateSprite(mTexture, forceReload);
-        return sprite;
+        return spriteInfo.CreateSprite(mTexture, forceReload);
     }
 
     private void Awake()
