@@ -18,7 +18,7 @@ public class DynamicAssetData : ScriptableObject
         // An empty filter returns the stored list itself, not a copy.
         if (string.IsNullOrEmpty(match))  return sprites;
 
-        var rectsFilered = new List<SpriteInfo>();
+        var rectsFiltered = new List<SpriteInfo>();
 
         for (int i = 0, imax = sprites.Count; i < imax; i++)
         {
@@ -28,17 +28,17 @@ public class DynamicAssetData : ScriptableObject
             // An exact name match, ignoring case, wins at once and returns that single entry.
             if (!string.IsNullOrEmpty(match) && string.Equals(match, rect.name, System.StringComparison.OrdinalIgnoreCase))
             {
-                rectsFilered.Add(rect);
-                return rectsFilered;
+                rectsFiltered.Add(rect);
+                return rectsFiltered;
             }
         }
 
         // Otherwise every space-separated word must appear somewhere in the name. For example, "ui
         // btn" matches "UI_Btn_Close".
-        var _lowerName = match.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
-        for (int i = 0; i < _lowerName.Length; i++)
+        var lowerWords = match.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
+        for (int i = 0; i < lowerWords.Length; i++)
         {
-            _lowerName[i] = _lowerName[i].ToLower();
+            lowerWords[i] = lowerWords[i].ToLower();
         }
 
         for (int i = 0, imax = sprites.Count; i < imax; i++)
@@ -48,20 +48,20 @@ public class DynamicAssetData : ScriptableObject
             var rectName = rect.name.ToLower();
 
             int count = 0;
-            for (int w = 0; w < _lowerName.Length; w++)
+            for (int w = 0; w < lowerWords.Length; w++)
             {
-                if (rectName.Contains(_lowerName[w]))
+                if (rectName.Contains(lowerWords[w]))
                 {
                     count++;
                 }
             }
-            if (count == _lowerName.Length)
+            if (count == lowerWords.Length)
             {
-                rectsFilered.Add(rect);
+                rectsFiltered.Add(rect);
             }
         }
 
-        return rectsFilered;
+        return rectsFiltered;
     }
 
     public Sprite GetSprite(string spriteName, Texture2D texture)
@@ -176,22 +176,22 @@ public class SpriteInfo
         {
             return sprite;
         }
-        Rect info = rect;
+        Rect spriteRect = rect;
         isDirty = false;
         // A zero-size rect means the whole texture.
-        if (info.width == 0 || info.height == 0)
+        if (spriteRect.width == 0 || spriteRect.height == 0)
         {
             //for sprites copy from folders
-            info.width = texture.width;
-            info.height = texture.height;
+            spriteRect.width = texture.width;
+            spriteRect.height = texture.height;
         }
         // The rect is clamped to the texture bounds, because Sprite.Create throws when the rect
         // lies outside the texture.
-        info.xMin = Mathf.Max(0, info.xMin);
-        info.xMax = Mathf.Min(texture.width, info.xMax);
-        info.yMin = Mathf.Max(0, info.yMin);
-        info.yMax = Mathf.Min(texture.height, info.yMax);
-        sprite = Sprite.Create(texture, info, pivot, 100, 1, SpriteMeshType.FullRect, border);
+        spriteRect.xMin = Mathf.Max(0, spriteRect.xMin);
+        spriteRect.xMax = Mathf.Min(texture.width, spriteRect.xMax);
+        spriteRect.yMin = Mathf.Max(0, spriteRect.yMin);
+        spriteRect.yMax = Mathf.Min(texture.height, spriteRect.yMax);
+        sprite = Sprite.Create(texture, spriteRect, pivot, 100, 1, SpriteMeshType.FullRect, border);
         sprite.name = name;
         return sprite;
     }
