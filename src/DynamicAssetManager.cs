@@ -69,7 +69,7 @@ public class DynamicAssetManager : MonoSingleton<DynamicAssetManager>
 
     #endregion
 
-    #region Varibales
+    #region Variables
 
     private static readonly WaitForSeconds OneSecond = new WaitForSeconds(1);
     private static readonly WaitForSeconds TwoSecond = new WaitForSeconds(2);
@@ -116,12 +116,12 @@ public class DynamicAssetManager : MonoSingleton<DynamicAssetManager>
             if (!info.texture) continue;
             // Converts bytes to megabytes. For example, 4194304 bytes becomes 4.0 MB.
             var memory = Profiler.GetRuntimeMemorySizeLong(info.texture) * 1f / 1024 / 1024;
-            totalMemory += (float)memory;
+            totalMemory += memory;
             totalCount++;
             builder.AppendFormat(format, info.count, info.path.PadRight(60), info.writeable.ToString().PadRight(10), info.gameObjectName, memory);
         }
 
-        var totalAllocatedMemory = UnityEngine.Profiling.Profiler.GetTotalAllocatedMemoryLong() * 1f / 1024 / 1024;
+        var totalAllocatedMemory = Profiler.GetTotalAllocatedMemoryLong() * 1f / 1024 / 1024;
         builder.AppendFormat(head, totalCount, totalMemory, totalAllocatedMemory);
 
         // Backslashes are changed to forward slashes so Windows-style paths read the same as
