@@ -40,9 +40,9 @@ namespace TORVILOR
         public static string GetHierarchyPath(this Transform obj)
         {
             string path = "/" + obj.name;
-            while (obj.transform.parent != null)
+            while (obj.parent != null)
             {
-                obj = obj.transform.parent;
+                obj = obj.parent;
                 path = "/" + obj.name + path;
             }
             return path;
@@ -56,13 +56,13 @@ namespace TORVILOR
         {
             if (string.IsNullOrEmpty(path)) return null;
             var items = path.Split('/');
-            var rootTransforms = SceneManager.GetActiveScene().GetRootGameObjects();
+            var rootObjects = SceneManager.GetActiveScene().GetRootGameObjects();
             Transform target = null;
-            for (var i = 0; i < rootTransforms.Length; i++)
+            for (var i = 0; i < rootObjects.Length; i++)
             {
-                if (rootTransforms[i].name == items[0])
+                if (rootObjects[i].name == items[0])
                 {
-                    target = rootTransforms[i].transform;
+                    target = rootObjects[i].transform;
                     break;
                 }
             }
