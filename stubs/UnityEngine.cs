@@ -448,7 +448,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
 
         public static Vector2 operator *(Vector2 v, float d) => new Vector2(v.x * d, v.y * d);
